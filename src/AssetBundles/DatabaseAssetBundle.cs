@@ -15,6 +15,11 @@ namespace AssetBundles
             string manifestPath = Application.streamingAssetsPath + "/internalBundles/" + Utility.GetPlatformName() + "/" + manifestName;
 
             AssetBundle bundle = LoadAssebundle(manifestPath);
+            if (bundle == null)
+            {
+                return null;
+            }
+
             AssetBundleManifest manifest = bundle.LoadAsset(manifestName, typeof(AssetBundleManifest)) as AssetBundleManifest;
 
             return manifest;
