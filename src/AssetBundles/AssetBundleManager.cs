@@ -128,6 +128,7 @@ namespace AssetBundles
             // A handler may clear the bundle's stored error, so the handlers are asked first.
             string baseURL = GetAssetBundleBaseDownloadingURL(assetBundleName);
             bool isManifest = assetBundleName == Utility.GetPlatformName();
+            bool isInBuild = baseURL.StartsWith(Application.streamingAssetsPath);
             bool isOnDemand = baseURL.ToLower().StartsWith("odr://");
 
             if (m_DownloadingErrors.ContainsKey(assetBundleName))
@@ -135,7 +136,7 @@ namespace AssetBundles
                 return;
             }
 
-            if (baseURL.StartsWith(Application.streamingAssetsPath) && isManifest)
+            if (isInBuild && isManifest)
             {
                 m_AssetBundleManifest = DatabaseAssetBundle.LoadManifestInternal(assetBundleName);
                 if (!ManifestExist)
@@ -143,7 +144,7 @@ namespace AssetBundles
                     SetError(assetBundleName, "No manifest in StreamingAssets");
                 }
             }
-            else if (baseURL.StartsWith(Application.streamingAssetsPath))
+            else if (isInBuild)
             {
                 SetLoaded(assetBundleName, DatabaseAssetBundle.LoadAssetBundleFromStreamingAssets(assetBundleName), baseURL);
             }
