@@ -575,6 +575,7 @@ public static class DL_AssetBundleManager
     public static void GetAsset<T1, T2>(AssetBundleName assetBundleName, string assetName, Action<T1, T2> callback, T2 message) where T1 : UnityEngine.Object
     {
         if (assetBundleName != AssetBundleName.None)
+        if (isGo)
             GameObjectToStartCorutine.StartCoroutine(LoadAssetFromBandle<T1, T2>(assetBundleName.ToString().ToLower(), assetName, callback, message));
     }
     /// <summary>
@@ -623,13 +624,11 @@ public static class DL_AssetBundleManager
         // created, it never reports done.
         DL_AsyncOperationFull result = new DL_AsyncOperationFull();
         if (bundleName!=AssetBundleName.None)
+        if (isGo)
         {
             string bundle = bundleName.ToString().ToLower() + "_scene";
 
-            AssetBundleManager.ClearErrorsForBundle(bundle);
-            AssetBundleLoadOperation Operation = AssetBundleManager.LoadLevelAsync(bundle, levelName, isAdditive);
-
-            GameObjectToStartCorutine.StartCoroutine(LoadLevel(result, Operation));
+            GameObjectToStartCorutine.StartCoroutine(LoadLevel(result, bundle, levelName, isAdditive));
         }
 
         return result;
@@ -654,11 +653,19 @@ public static class DL_AssetBundleManager
     private class Dump : MonoBehaviour { }
 
     /// <summary>
-    /// Copies progress every frame while the request runs. Completion is set after the loop,
-    /// without writing a final progress value.
+    /// Waits for Init, then copies progress every frame while the request runs. Completion is set
+    /// after the loop, without writing a final progress value.
     /// </summary>
-    private static IEnumerator LoadLevel(DL_AsyncOperationFull operationAsync, AssetBundleLoadOperation request)
+    private static IEnumerator LoadLevel(DL_AsyncOperationFull operationAsync, string bundle, string levelName, bool isAdditive)
     {
+        while (!init)
+        {
+            yield return null;
+        }
+
+        AssetBundleManager.ClearErrorsForBundle(bundle);
+        AssetBundleLoadOperation request = AssetBundleManager.LoadLevelAsync(bundle, levelName, isAdditive);
+
         if (request != null)
         {
             GameObjectToStartCorutine.StartCoroutine(request);
@@ -698,10 +705,15 @@ public static class DL_AssetBundleManager
     /// </summary>
     public static void KillAllRequest()
     {
-        // Stops every coroutine on the host: Init if it is still running, pending downloads and
-        // level loads, and any other coroutine of that component. Stopped work invokes no
-        // callbacks.
+        // Stops every coroutine on the host: pending downloads and level loads, and any other
+        // coroutine of that component. Stopped work invokes no callbacks. Init, if it was still
+        // running, starts again.
         GameObjectToStartCorutine.StopAllCoroutines();
+        if (!_init)
+        {
+            AssetBundleManager.overrideBaseDownloadingURL -= OverrideManifestURLByStreamingAssets;
+            GameObjectToStartCorutine.StartCoroutine(Init());
+        }
     }
 
     public static void CopyToStreamingAssets()

@@ -41,10 +41,7 @@ public class BundleJobTests
     [Fact]
     public void LoadLevelAsyncLoadsTheSceneFromItsBundle()
     {
-        World.Bundle(World.Server, "villagehouse_scene", "Village.unity");
-
-        DL_AsyncOperation operation = DL_AssetBundleManager.LoadLevelAsync(AssetBundleName.VillageHouse, "Village", false);
-        Assert.True(World.Run(delegate { return operation.isDone; }));
+        Assert.True(World.Level.isDone);
         Assert.True(SceneManager.GetSceneByName("Village").isLoaded);
     }
 }

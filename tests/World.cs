@@ -21,6 +21,7 @@ static class World
     public static readonly string OnDemand = Path.Combine(Root, "odr");
     public static readonly DL_AssetBundleController Controller;
     public static readonly DownloadButtonControeller Button;
+    public static readonly DL_AsyncOperation Level;
 
     static World()
     {
@@ -28,7 +29,7 @@ static class World
         EngineHost.SetPersistentDataPath(Path.Combine(Root, "persistent"));
         EngineHost.SetOnDemandResourcesPath(OnDemand);
         Bundle(Path.Combine(Root, "streaming", "internalBundles", "Android"), "Android", "Android");
-        Bundle(Server, "first", "a");
+        Bundle(Path.Combine(Root, "streaming", "internalBundles", "Android"), "villagehouse_scene", "Village.unity");
         DL_AssetBundleManager.ServerLink = "file://" + Path.Combine(Root, "server");
 
         Controller = new GameObject("Controller").AddComponent<DL_AssetBundleController>();
@@ -38,8 +39,12 @@ static class World
         Button.progressContent = new GameObject("ProgressContent").AddComponent<UiAnimation>();
         Button.progressFill = new GameObject("Fill").AddComponent<Image>();
         Button.progressText = new GameObject("Text").AddComponent<Text>();
-        // A request waits for Init to end.
-        Download("first");
+        // Init stopped starts again, and a level in the build asked for before it ends waits.
+        DL_AssetBundleManager.KillAllRequest();
+        Controller.levelsInBuild.Add(AssetBundleName.VillageHouse);
+        Level = DL_AssetBundleManager.LoadLevelAsync(AssetBundleName.VillageHouse, "Village", false);
+        Run(delegate { return Level.isDone; });
+        Controller.levelsInBuild.Clear();
     }
 
     // A zip whose entries hold their own names.
