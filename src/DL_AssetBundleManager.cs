@@ -124,11 +124,7 @@ public static class DL_AssetBundleManager
         if (contain)
         {
             AssetBundleManager.ClearErrorsForBundle(bundleName);
-            string result = string.Empty;
-
-            result = Application.streamingAssetsPath + "/internalBundles/" + Utility.GetPlatformName();
-
-            return result;
+            return Application.streamingAssetsPath + "/internalBundles/" + Utility.GetPlatformName();
         }
 
         return null;
@@ -197,8 +193,7 @@ public static class DL_AssetBundleManager
 
         if (bundleName == Utility.GetPlatformName())
         {
-            string result =  Application.streamingAssetsPath + "/internalBundles/" + Utility.GetPlatformName();
-            return result;
+            return Application.streamingAssetsPath + "/internalBundles/" + Utility.GetPlatformName();
         }
         return null;
     }
