@@ -16,16 +16,13 @@ public class EltaViaMobileDistortion : MonoBehaviour
 	void Update () 
 	{
 		Vector4 waveAndDistance=Material.GetVector("_WaveAndDistance");
-	
-		float MyVal=waveAndDistance.w;
-
 
 		// Each frame x rises and y falls by the same random step scaled by w, so x+y stays fixed.
-		float sin=Time.deltaTime*0.1f*MyVal*Random.value;
+		float step=Time.deltaTime*0.1f*waveAndDistance.w*Random.value;
 
-		waveAndDistance.x+=sin;
-		waveAndDistance.y-=sin;
-		Material.SetVector("_WaveAndDistance", new Vector4(waveAndDistance.x,waveAndDistance.y,waveAndDistance.z,waveAndDistance.w));
+		waveAndDistance.x+=step;
+		waveAndDistance.y-=step;
+		Material.SetVector("_WaveAndDistance", waveAndDistance);
 		
 	}
 }
