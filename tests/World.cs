@@ -28,8 +28,9 @@ static class World
         EngineHost.SetStreamingAssetsPath(Path.Combine(Root, "streaming"));
         EngineHost.SetPersistentDataPath(Path.Combine(Root, "persistent"));
         EngineHost.SetOnDemandResourcesPath(OnDemand);
-        Bundle(Path.Combine(Root, "streaming", "internalBundles", "Android"), "Android", "Android");
-        Bundle(Path.Combine(Root, "streaming", "internalBundles", "Android"), "villagehouse_scene", "Village.unity");
+        string inBuild = Path.Combine(Root, "streaming", "internalBundles", "Android");
+        Bundle(inBuild, "Android", "Android");
+        Bundle(inBuild, "villagehouse_scene", "Village.unity");
         DL_AssetBundleManager.ServerLink = "file://" + Path.Combine(Root, "server");
 
         Controller = new GameObject("Controller").AddComponent<DL_AssetBundleController>();
